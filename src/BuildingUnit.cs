@@ -75,6 +75,10 @@ public abstract class BuildingUnit : OnRightClickContextMenu
 		{
 			singletons.userMessage.SetMessage("Can't place a property too close to another property.");
 		}
+		else if (!CheckBuildingUnder())
+		{
+			singletons.userMessage.SetMessage("Must place a property directly above another property.");
+		}
 		else if (!CheckNodes(out cornerExisted))
 		{
 			if (!cornerExisted)

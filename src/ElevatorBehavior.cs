@@ -351,6 +351,15 @@ public class ElevatorBehavior : TransitBuildingUnit
     incomingGroup.transform.position += new Vector3(offset.x / 2, 0, offset.z / 2);
   }
 
+  public override void RemoveGroup(OfficeGroup leavingGroup, DateTime departureTime)
+  {
+    foreach (FloorData fd in floors.Values)
+    {
+      fd.WaitingGroupsUp.Remove(leavingGroup);
+      fd.WaitingGroupsDown.Remove(leavingGroup);
+    }
+  }
+
   public void CreateFloorCall(int floor, ElevatorDirection direction, DateTime time)
   {
     FloorCall call = new FloorCall(floor, direction, time);

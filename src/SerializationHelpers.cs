@@ -32,3 +32,11 @@ public class SerializationHelpers
         Uniquify<object>(inputList);
     }
 }
+
+public static class SerializationHelpersExtensions
+{
+    public static void Uniquify<T>(this List<T> inputList)
+    {
+        SerializationHelpers.Uniquify<T>(inputList);
+    }
+}

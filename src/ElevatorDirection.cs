@@ -1,0 +1,5 @@
+public enum ElevatorDirection
+{
+  Up,
+  Down
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[SerializeAll]
+public class TowerStats : Singleton {
+    public int population;
+}
