@@ -75,7 +75,7 @@ public static class Program {
         }
         return null;
       case "button":
-        if (Host.Transcript.Contains("[" + argument + "]") || Host.Transcript.Exists(l => l.Contains("[" + argument + "]"))) {
+        if (Host.Transcript.Exists(l => l.Contains("[" + argument + "]"))) {
           Host.ClickButton(argument);
           return null;
         }
