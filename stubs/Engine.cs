@@ -14,7 +14,6 @@ namespace UnityEngine
 
   public class Mesh : Object
   {
-    public Mesh() { }
     public Mesh(string name) { this.name = name; }
   }
 
@@ -59,7 +58,6 @@ namespace UnityEngine
     public Collider collider;
     public Vector3 point;
     public float distance;
-    public Transform transform { get { return collider == null ? null : collider.transform; } }
   }
 
   public static class Physics
@@ -151,8 +149,7 @@ namespace UnityEngine
 
   public enum KeyCode
   {
-    None, Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-    LeftControl, RightControl, LeftShift, RightShift, Escape, Space, Return
+    Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, LeftControl, RightControl
   }
 
   public static class Input
@@ -179,11 +176,6 @@ namespace UnityEngine
     public static void Log(object message)
     {
       Console.Error.WriteLine(message);
-    }
-
-    public static void LogWarning(object message)
-    {
-      Console.Error.WriteLine("Warning: " + message);
     }
 
     public static void LogError(object message)

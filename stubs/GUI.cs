@@ -9,7 +9,6 @@ namespace UnityEngine
   public class GUIStyle
   {
     public string name;
-    public GUIStyle() { }
     public GUIStyle(string name) { this.name = name; }
     public static implicit operator GUIStyle(string name) { return new GUIStyle(name); }
   }
@@ -17,7 +16,6 @@ namespace UnityEngine
   public class GUIContent
   {
     public string text;
-    public GUIContent() { }
     public GUIContent(string text) { this.text = text; }
   }
 
@@ -153,7 +151,6 @@ namespace UnityEngine
   public static class GUILayout
   {
     public static GUILayoutOption Width(float width) { return new GUILayoutOption(); }
-    public static GUILayoutOption Height(float height) { return new GUILayoutOption(); }
     public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption(); }
     public static GUILayoutOption ExpandHeight(bool expand) { return new GUILayoutOption(); }
 

@@ -26,9 +26,6 @@ namespace UnityEngine
 
     /// <summary>The last frame's screen transcript, one line a row.</summary>
     public static List<string> Transcript { get; private set; } = new List<string>();
-    /// <summary>The button labels queued for the last frame that no button took.</summary>
-    public static List<string> MissedClicks { get; private set; } = new List<string>();
-    public static int FrameCount { get { return frameCount; } }
 
     // ---- Scene ----
 
@@ -85,7 +82,6 @@ namespace UnityEngine
       laterFrameInput.Clear();
       Input.keysHeld.Clear();
       Transcript = new List<string>();
-      MissedClicks = new List<string>();
     }
 
     internal static Component CreateComponent(GameObject go, Type type)
@@ -444,7 +440,6 @@ namespace UnityEngine
       }
       GUIFrame.Flush();
       Transcript = GUIFrame.lines;
-      MissedClicks = GUIFrame.clicks;
 
       while (pendingDestroy.Count > 0)
       {

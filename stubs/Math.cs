@@ -18,12 +18,10 @@ namespace UnityEngine
   {
     public float x, y, z;
     public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-    public Vector3(float x, float y) : this(x, y, 0) { }
 
     public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
     public static Vector3 one { get { return new Vector3(1, 1, 1); } }
     public static Vector3 up { get { return new Vector3(0, 1, 0); } }
-    public static Vector3 down { get { return new Vector3(0, -1, 0); } }
     public static Vector3 right { get { return new Vector3(1, 0, 0); } }
     public static Vector3 forward { get { return new Vector3(0, 0, 1); } }
 
@@ -151,20 +149,6 @@ namespace UnityEngine
       return v + q.w * t + Vector3.Cross(u, t);
     }
 
-    public Vector3 eulerAngles
-    {
-      get
-      {
-        Vector3 f = this * Vector3.forward;
-        Vector3 up = this * Vector3.up;
-        float ex = (float)(Math.Asin(Mathf.Clamp(-f.y, -1f, 1f)) * 180.0 / Math.PI);
-        float ey = (float)(Math.Atan2(f.x, f.z) * 180.0 / Math.PI);
-        Vector3 r = this * Vector3.right;
-        float ez = (float)(Math.Atan2(r.y, up.y) * 180.0 / Math.PI);
-        return new Vector3((ex + 360) % 360, (ey + 360) % 360, (ez + 360) % 360);
-      }
-    }
-
     public override string ToString() { return string.Format("({0:F3}, {1:F3}, {2:F3}, {3:F3})", x, y, z, w); }
   }
 
@@ -174,10 +158,8 @@ namespace UnityEngine
     public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
     public Color(float r, float g, float b) : this(r, g, b, 1f) { }
     public static Color white { get { return new Color(1, 1, 1, 1); } }
-    public static Color black { get { return new Color(0, 0, 0, 1); } }
     public static Color red { get { return new Color(1, 0, 0, 1); } }
     public static Color green { get { return new Color(0, 1, 0, 1); } }
-    public static Color clear { get { return new Color(0, 0, 0, 0); } }
     public static Color Lerp(Color a, Color b, float t)
     {
       t = Mathf.Clamp(t, 0f, 1f);
@@ -190,11 +172,7 @@ namespace UnityEngine
   {
     public float x, y, width, height;
     public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-    public float xMin { get { return x; } }
-    public float yMin { get { return y; } }
-    public float xMax { get { return x + width; } }
-    public float yMax { get { return y + height; } }
-    public bool Contains(Vector2 p) { return p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax; }
+    public bool Contains(Vector2 p) { return p.x >= x && p.x < x + width && p.y >= y && p.y < y + height; }
     public bool Contains(Vector3 p) { return Contains(new Vector2(p.x, p.y)); }
     public override string ToString() { return string.Format("(x:{0}, y:{1}, width:{2}, height:{3})", x, y, width, height); }
   }
@@ -209,17 +187,13 @@ namespace UnityEngine
   public static class Mathf
   {
     public const float Epsilon = float.Epsilon;
-    public const float PI = (float)Math.PI;
     // Math.Round rounds halves to even, as Unity does.
     public static int RoundToInt(float f) { return (int)Math.Round(f); }
     public static float Round(float f) { return (float)Math.Round(f); }
     public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
-    public static int FloorToInt(float f) { return (int)Math.Floor(f); }
     public static float Abs(float f) { return Math.Abs(f); }
     public static int Abs(int i) { return Math.Abs(i); }
     public static float Clamp(float v, float min, float max) { return v < min ? min : (v > max ? max : v); }
-    public static int Clamp(int v, int min, int max) { return v < min ? min : (v > max ? max : v); }
-    public static float Min(float a, float b) { return a < b ? a : b; }
     public static float Min(params float[] values)
     {
       float m = values[0];
@@ -229,9 +203,7 @@ namespace UnityEngine
       }
       return m;
     }
-    public static float Max(float a, float b) { return a > b ? a : b; }
     public static float Log(float f, float p) { return (float)Math.Log(f, p); }
-    public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
   }
 
   public static class Random
@@ -246,6 +218,5 @@ namespace UnityEngine
     {
       return min + (float)(generator.Next(0, (1 << 24) + 1) / (double)(1 << 24)) * (max - min);
     }
-    public static float value { get { return Range(0f, 1f); } }
   }
 }

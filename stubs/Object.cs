@@ -70,8 +70,6 @@ namespace UnityEngine
     internal bool persistent;
     public Transform transform { get; private set; }
 
-    public GameObject() : this("New Game Object") { }
-
     public GameObject(string name) : this(name, false) { }
 
     internal GameObject(string name, bool prefab)
@@ -114,7 +112,6 @@ namespace UnityEngine
     public Renderer renderer { get { return GetComponent<Renderer>(); } }
     public Collider collider { get { return GetComponent<Collider>(); } }
     public Camera camera { get { return GetComponent<Camera>(); } }
-    public GameObject gameObject { get { return this; } }
 
     public static GameObject FindGameObjectWithTag(string tag)
     {
@@ -244,8 +241,6 @@ namespace UnityEngine
         rotation = worldRotation;
       }
     }
-
-    public int childCount { get { return children.Count; } }
 
     public Transform GetChild(int index)
     {
