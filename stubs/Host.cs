@@ -138,7 +138,7 @@ namespace UnityEngine
       return found;
     }
 
-    public static bool HasMessage(Component c, string name)
+    private static bool HasMessage(Component c, string name)
     {
       return FindMessage(c.GetType(), name) != null;
     }
