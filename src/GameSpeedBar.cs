@@ -4,6 +4,7 @@ using UnityEngine;
 /// <summary>
 /// One button per game speed in a row at the top of the screen, and keys 1 to 5 for the same.
 /// </summary>
+[SerializeAll]
 public class GameSpeedBar : UIWithButtons {
   public int barX = 0;
   public int barY = 0;

@@ -29,15 +29,12 @@ public class SaveLoadTests {
     play.Run().Button("Save Game").Run().Button("Back to Game").Run();
   }
 
-  /// <summary>
-  /// Loads the newest save from a closed menu. The snapshot was taken inside the Save Game click,
-  /// so the restored menu opens on its save page: Back to Menu leads back to the main menu.
-  /// </summary>
+  /// <summary>Loads the newest save, opening the menu first unless it is open.</summary>
   private static Play Load(Play play, bool menuOpen = false) {
     if (!menuOpen) {
       play.Button("Menu").Run();
     }
-    return play.Button("Load Game").Run().Button("Load").Run().Button("Back to Menu").Run();
+    return play.Button("Load Game").Run().Button("Load").Run();
   }
 
   private static void RunUntil(Play play, DateTime time) {
@@ -56,6 +53,10 @@ public class SaveLoadTests {
     Assert.True(play.Shows("Funds: $18,000"));
 
     Load(play).Run();
+    // The menu shows its main page, and the bars stay off while it shows.
+    Assert.Contains("[Save Game]", Host.Transcript);
+    Assert.Contains("[Options|off]", Host.Transcript);
+    Assert.True(play.Shows("[Normal|off]") && play.Shows("[Office ($1,000)|off]"));
     OfficeBehavior office = One<OfficeBehavior>(play);
     Assert.Equal(firstOffice, office.transform.position);
     Assert.True(play.Shows("Funds: $19,000"));
@@ -64,8 +65,10 @@ public class SaveLoadTests {
     Assert.DoesNotContain(One<FloorManager>(play)[0], unit => unit is OfficeBehavior && unit != office);
 
     DateTime loaded = Clock(play);
+    // The menu had paused the clock at the save; Back to Game keeps it paused until a speed is picked.
     play.Button("Back to Game").Run(10);
-    Assert.Equal(GameTime.GameSpeed.Normal, One<GameTime>(play).speed);
+    Assert.Equal(loaded, Clock(play));
+    play.Button("Normal").Run(10);
     Assert.True(Clock(play) > loaded);
     play.Build("Office", 3, 0).Run(2);
     Assert.Equal(2, play.All<OfficeBehavior>().Length);
@@ -112,6 +115,7 @@ public class SaveLoadTests {
 
       Load(play);
       Load(play, true).Button("Back to Game").Run();
+      Host.Press("Alpha4");
       OfficeBehavior office = One<OfficeBehavior>(play);
       CafeBehavior cafe = One<CafeBehavior>(play);
       Assert.True(office.occupied);
