@@ -19,11 +19,7 @@ public class BuildingTests {
   }
 
   static Play ClickAt(Play p, Vector3 world) {
-    Vector3 pixel = p.Singletons.sceneCamera.WorldToScreenPoint(world);
-    Host.SetMouse(pixel.x, pixel.y);
-    p.Run();
-    Host.Click(0);
-    return p.Run(2);
+    return p.ClickPixel(p.Singletons.sceneCamera.WorldToScreenPoint(world));
   }
 
   [Fact]
@@ -244,10 +240,7 @@ public class BuildingTests {
     Assert.True(p.Shows("[Floor Up]"));
     p.Button("Office ($1,000)").Run();
     Assert.True(p.Shows("[Floor Up|off]"));
-    Host.SetMouse(512, 75);
-    p.Run();
-    Host.Click(0);
-    p.Run(2);
+    p.ClickPixel(new Vector2(512, 75));
     Assert.Equal(19500, p.Funds);
     Assert.Empty(Offices(p));
     p.ClickCell(1, 1, 1);
@@ -272,10 +265,7 @@ public class BuildingTests {
     OfficeBehavior office = Offices(p)[0];
     RunUntil(p, () => office.occupied && office.currentPopulation == office.maxPopulation);
     p.ClickCell(1, 1);
-    Host.SetMouse(100, 400);
-    p.Run();
-    Host.Click(0);
-    p.Run(2);
+    p.ClickPixel(new Vector2(100, 400));
     Assert.True(p.Shows("[Evict (-$200)]"));
     float before = office.happiness;
     p.Button("Set rent to $400").Button("Show Logs").Run();

@@ -29,9 +29,13 @@ public class Play {
     return Run();
   }
 
-  /// <summary>Moves the mouse over a cell of the current floor and clicks it (press, then release).</summary>
+  /// <summary>Moves the mouse over a cell of the current floor and clicks it.</summary>
   public Play ClickCell(int column, int row, int mouseButton = 0) {
-    Vector2 pixel = Scene.CellPixel(column, row);
+    return ClickPixel(Scene.CellPixel(column, row), mouseButton);
+  }
+
+  /// <summary>Moves the mouse to a pixel (from the bottom-left) and clicks there (press, then release).</summary>
+  public Play ClickPixel(Vector2 pixel, int mouseButton = 0) {
     Host.SetMouse(pixel.x, pixel.y);
     Run();
     Host.Click(mouseButton);
