@@ -80,10 +80,8 @@ namespace UnityEngine
         bool miss = false;
         for (int axis = 0; axis < 3 && !miss; axis++)
         {
-          float o = axis == 0 ? ray.origin.x : (axis == 1 ? ray.origin.y : ray.origin.z);
-          float d = axis == 0 ? ray.direction.x : (axis == 1 ? ray.direction.y : ray.direction.z);
-          float lo = (axis == 0 ? center.x - half.x : (axis == 1 ? center.y - half.y : center.z - half.z));
-          float hi = (axis == 0 ? center.x + half.x : (axis == 1 ? center.y + half.y : center.z + half.z));
+          float o = Axis(ray.origin, axis), d = Axis(ray.direction, axis);
+          float lo = Axis(center - half, axis), hi = Axis(center + half, axis);
           if (Math.Abs(d) < 1e-9f)
           {
             miss = o < lo || o > hi;
@@ -107,6 +105,11 @@ namespace UnityEngine
         }
       }
       return hit.collider != null;
+    }
+
+    private static float Axis(Vector3 v, int axis)
+    {
+      return axis == 0 ? v.x : (axis == 1 ? v.y : v.z);
     }
   }
 
