@@ -96,6 +96,18 @@ namespace UnityEngine
       return c;
     }
 
+    /// <summary>A new component of the original's type on go, enabled as the original is; fields come later.</summary>
+    internal static Component CloneComponent(GameObject go, Component original)
+    {
+      Component c = CreateComponent(go, original.GetType());
+      Behaviour b = original as Behaviour;
+      if (b != null)
+      {
+        ((Behaviour)c).isEnabled = b.isEnabled;
+      }
+      return c;
+    }
+
     internal static void WakeIfLive(Component c)
     {
       if (running && !c.owner.isPrefab)
@@ -224,13 +236,7 @@ namespace UnityEngine
       copy.transform.localScale = source.transform.localScale;
       foreach (Component c in source.components)
       {
-        Component cc = CreateComponent(copy, c.GetType());
-        Behaviour b = c as Behaviour;
-        if (b != null)
-        {
-          ((Behaviour)cc).isEnabled = b.isEnabled;
-        }
-        map[c] = cc;
+        map[c] = CloneComponent(copy, c);
       }
       foreach (Transform child in source.transform.children.ToArray())
       {
