@@ -144,9 +144,8 @@ public class BuilderBar : UIWithButtons {
           // If we're still holding down ctrl, clone the building onto this grid square
           cursorObject = null;
           if (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl)) {
-            // Strictly greater than the cost, so repeat placement stops when funds would reach
-            // exactly zero, although a button allows equal funds.
-            if (this.singletons.wallet.funds > this.buildUnitCosts[this.lastPrefabIndex]) {
+            // As for the button, funds equal to the cost are enough.
+            if (this.singletons.wallet.funds >= this.buildUnitCosts[this.lastPrefabIndex]) {
               this.SetCursorObject(this.buildingUnitPrefabs[this.lastPrefabIndex]);
             } else {
               this.SetCursorObject(null);

@@ -76,17 +76,17 @@ public class ElevatorCarBehavior : BuildingUnit
         {
           if (transportingGroups[i] == null)
           {
-            transportingGroups.RemoveAt(i);
+            transportingGroups.RemoveAt(i--);
             continue;
           }
           else if (transportingGroups[i].transitExitNode == null)
           {
-            transportingGroups.RemoveAt(i);
+            transportingGroups.RemoveAt(i--);
             continue;
           }
           else if (transportingGroups[i].transitEnterNode == null)
           {
-            transportingGroups.RemoveAt(i);
+            transportingGroups.RemoveAt(i--);
             continue;
           }
           else if (transportingGroups[i].transitExitNode.Floor != currentFloor)
@@ -158,8 +158,11 @@ public class ElevatorCarBehavior : BuildingUnit
         }
         else
         {
-          // Otherwise, go idle
+          // Otherwise, go idle. Groups left behind here did not fit in the empty car, so their
+          // call waits for the next frame rather than being answered again at once.
           state = MovementState.Idle;
+          if (groupsGoingThisDirection.Count != 0)
+            timeRemaining = 0;
         }
       }
     }

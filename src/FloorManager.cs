@@ -54,13 +54,12 @@ public class FloorManager : Singleton {
             } else {
                 LowestLevel = floorIndex;
             }
-        }
 
-        // Path nodes for the whole foundation footprint are added each time this is called,
-        // including for floors that already exist.
-        Foundation f = GameObject.FindGameObjectWithTag("foundation").GetComponent<Foundation>();
-        AddNodesForFloor(floorIndex,
-            -f.size.x / 2.0f, f.size.x / 2.0f, -f.size.z / 2.0f, f.size.z / 2.0f);
+            // Path nodes for the whole foundation footprint are added once, when the floor is new.
+            Foundation f = GameObject.FindGameObjectWithTag("foundation").GetComponent<Foundation>();
+            AddNodesForFloor(floorIndex,
+                -f.size.x / 2.0f, f.size.x / 2.0f, -f.size.z / 2.0f, f.size.z / 2.0f);
+        }
         return lbu;
     }
 

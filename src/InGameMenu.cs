@@ -224,9 +224,9 @@ public class InGameMenu : MonoBehaviour {
           this.state = MenuState.MainMenu;
         }
         if (GUILayout.Button("Delete", GUILayout.Width(this.deleteButtonW))) {
-          // Deleting while looping over the same list can shorten Count, which the loop condition
-          // reads again each pass.
+          // The next entry slides into this index, so it is stepped back to draw that one too.
           save.Delete();
+          i--;
         }
         GUILayout.EndHorizontal();
         GUILayout.Space(this.pixelsBetweenRows);

@@ -86,6 +86,10 @@ public class OfficeBehavior : BuildingUnit
   private int lastWeekRent;
 
   public bool occupied;
+  /// <summary>
+  /// When the current tenant moved in; groups made before that belong to an earlier tenant.
+  /// </summary>
+  private DateTime occupiedSince;
   private float totalDemandAdded;
 
   Queue<int> lunchQueue = new Queue<int>();
@@ -216,6 +220,7 @@ public class OfficeBehavior : BuildingUnit
     renderer.material = occupiedMaterial;
     SetDimness(dimnessLevel);
     PayRent();
+    occupiedSince = occupyTime;
     singletons.officeDemandBehavior.emptyOffices.Remove(this);
     singletons.officeDemandBehavior.occupiedOffices.Add(this);
     AddEvents();
@@ -246,8 +251,10 @@ public class OfficeBehavior : BuildingUnit
     happiness = 0;
     totalDemandAdded = 0;
     maxPopulation = 0;
-    // Setting this to 0 through the setter removes these people from the tower total.
+    // Setting this to 0 through the setter removes these people from the tower total; those
+    // still waiting to go to lunch go nowhere.
     currentPopulation = maxPopulation;
+    lunchQueue.Clear();
 
     menuItemsEnabled[rents.Length] = false;
     menuItems[rents.Length + 1] = "Demolish";
@@ -348,7 +355,7 @@ public class OfficeBehavior : BuildingUnit
       return;
 
     // The same cafe is reused every day, with a 5% chance of looking again. FindNearestCafe skips
-    // yesterday's cafe.
+    // yesterday's cafe unless it is the only one.
     if (yesterdaysLunch == null || UnityEngine.Random.Range(0, 1f) < 0.05f)
     {
       // Find a cafe to go to
@@ -375,7 +382,7 @@ public class OfficeBehavior : BuildingUnit
     for (int i = 0; i < cafes.Count; i++)
     {
       CafeBehavior cafe = cafes[i];
-      if (yesterdaysLunch == cafe)
+      if (yesterdaysLunch == cafe && cafes.Count > 1)
         continue;
       // Floor difference is weighted 4 times on top of the straight distance, which favours cafes
       // on nearby floors.
@@ -504,6 +511,12 @@ public class OfficeBehavior : BuildingUnit
 
   public void Enter(OfficeGroup og, DateTime enterTime)
   {
+    // A group of a tenant that has moved out does not come back in.
+    if (!occupied || og.creationTime < occupiedSince)
+    {
+      Destroy(og.gameObject);
+      return;
+    }
     // Throws instead of clamping when the group would overfill the office.
     int max = currentPopulation + og.personCount;
     if (max > maxPopulation)

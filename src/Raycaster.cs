@@ -35,10 +35,11 @@ public class Raycaster : MonoBehaviour
                 {
                     OnRightClickContextMenu hitContextMenu = hit.collider.GetComponent<OnRightClickContextMenu>();
                     // Hide the old menu before showing the new one, so at most one context menu is
-                    // ever visible.
+                    // ever visible; a hit with no menu leaves none open.
                     if (previousHit != null && previousHit != hitContextMenu)
                     {
                         previousHit.HideContextMenu();
+                        previousHit = null;
                     }
                     // A collider on a child object falls back to the menu component on its direct
                     // parent, one level only.

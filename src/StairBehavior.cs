@@ -182,10 +182,23 @@ public class StairBehavior : TransitBuildingUnit
     return "Stairs";
   }
 
+  /// <summary>
+  /// A duplicate group is dropped with the node tuple at its index; the tuples of
+  /// groupsToTransitNextFrame follow those of groupsInTransit.
+  /// </summary>
   private void OnDeserialized()
   {
-    SerializationHelpers.Uniquify(groupsInTransit);
-    SerializationHelpers.Uniquify(groupsToTransitNextFrame);
+    for (int i = groupsInTransit.Count + groupsToTransitNextFrame.Count - 1; i >= 0; i--)
+    {
+      bool inTransit = i < groupsInTransit.Count;
+      List<OfficeGroup> groups = inTransit ? groupsInTransit : groupsToTransitNextFrame;
+      int index = inTransit ? i : i - groupsInTransit.Count;
+      if (groups.IndexOf(groups[index]) < index)
+      {
+        groups.RemoveAt(index);
+        nodeTuples.RemoveAt(i);
+      }
+    }
   }
 
   protected override void OnDemolish()

@@ -85,6 +85,10 @@ public class BuildingTests {
     Assert.Equal(0, p.Singletons.floorManager.CurrentFloor);
     Assert.True(p.Shows("[Floor Up]"));
     Assert.True(p.Shows("[Floor Down|off]"));
+    // Moving the view adds no second set of walk nodes to floors that have theirs.
+    foreach (float y in new[] { 0.5f, 1f }) {
+      Assert.Single(p.Singletons.pathfinder.NearestNode(new Vector3(2f, y, 0f)).nodeValue.CornerBuildings);
+    }
   }
 
   [Fact]
@@ -231,7 +235,7 @@ public class BuildingTests {
 
   /// <summary>
   /// The bar's guards: no floor change while holding a unit, no placement on the bar itself, and
-  /// Ctrl repeats only while funds stay above the cost (a button allows equal funds).
+  /// Ctrl repeats while funds still cover the cost, as a button does.
   /// </summary>
   [Fact]
   public void BuilderBarGuardsFloorsTheBarAreaAndCtrlRepeatFunds() {
@@ -250,8 +254,8 @@ public class BuildingTests {
     p.Build("Office", 2, 2);
     Host.Release(KeyCode.RightControl);
     Assert.Equal(1000, p.Funds);
-    Assert.Single(p.All<OfficeBehavior>());
-    Assert.True(p.Shows("[Office ($1,000)]"));
+    Assert.Equal(2, p.All<OfficeBehavior>().Length);
+    Assert.True(p.Shows("[Office ($1,000)|off]"));
   }
 
   /// <summary>

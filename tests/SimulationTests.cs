@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -131,6 +132,15 @@ public class SimulationTests : IDisposable {
     Until(p, At(1, 18, 40));
     Assert.Equal(0, office.currentPopulation);
     Assert.Equal(0, stats.population);
+
+    // Evicted while its people are out at lunch: demand lets the office again, and the old
+    // tenant's groups neither leave from it nor come back into it.
+    Until(p, At(2, 11, 6));
+    p.ClickCell(0, 0).Button("Evict (-$200)");
+    Assert.False(office.occupied);
+    Until(p, At(2, 14));
+    Assert.Equal(office.maxPopulation, office.currentPopulation);
+    Assert.Equal(office.maxPopulation, stats.population);
     NoErrors();
   }
 
@@ -348,6 +358,16 @@ public class SimulationTests : IDisposable {
     Assert.Empty(waiting);
     Assert.Contains("Number of floor calls: 0", elevator.InfoString());
     Assert.Equal(0, p.Singletons.towerStats.population);
+
+    // A group bigger than a car keeps waiting, and the empty car does not answer its call over
+    // and over within one frame.
+    OfficeGroup big = Group(p, outside, 21);
+    Assert.True(big.StartOnPath(p.Singletons.pathfinder.FindPath(outside, office.rootNode), 0f, -1));
+    Thread frames = new Thread(() => p.Run(100, 0.05f)) { IsBackground = true };
+    frames.Start();
+    Assert.True(frames.Join(10000));
+    Assert.Equal(new[] { big }, waiting);
+    Assert.Equal(0, car.occupancy);
     NoErrors();
   }
 }
