@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 2 to 8: building from the bar, floors, selection and the units' menus.</summary>
+/// <summary>Building from the bar, floors, selection and the units' menus.</summary>
 public class BuildingTests {
   static OfficeBehavior[] Offices(Play p) {
     return p.All<OfficeBehavior>().Where(o => o.enabled).ToArray();
@@ -23,7 +23,7 @@ public class BuildingTests {
   }
 
   [Fact]
-  public void Job2_BuildFromTheBar() {
+  public void BuildFromTheBar() {
     Play p = new Play().Run(2);
     p.Build("Office", 0, 0);
     Assert.Equal(19000, p.Funds);
@@ -56,9 +56,9 @@ public class BuildingTests {
     Assert.True(p.Shows("[Office ($1,000)]  [Cafe ($2,000)|off]  [Stairs ($500)]  [Elevator ($3,000)|off]"));
   }
 
-  /// <summary>Issue 6: above floor 0 a unit must stand on another.</summary>
+  /// <summary>Above floor 0 a unit must stand on another.</summary>
   [Fact]
-  public void Issue6_OfficeOnFloor1OnlyAboveAnotherProperty() {
+  public void OfficeOnFloor1OnlyAboveAnotherProperty() {
     Play p = new Play().Run(2);
     p.Build("Stairs", 0, 0).Button("Floor Up");
     p.Build("Office", 0, 0);
@@ -71,7 +71,7 @@ public class BuildingTests {
   }
 
   [Fact]
-  public void Job3_FloorUpOnlyOnceStairsReachIt() {
+  public void FloorUpOnlyOnceStairsReachIt() {
     Play p = new Play().Run(2);
     Assert.True(p.Shows("[Floor Up|off]"));
     Assert.True(p.Shows("[Floor Down|off]"));
@@ -92,7 +92,7 @@ public class BuildingTests {
   }
 
   [Fact]
-  public void Job4_SelectAnOfficeAndAGroup() {
+  public void SelectAnOfficeAndAGroup() {
     Play p = new Play().Run(2);
     p.Build("Office", 3, 3).ClickCell(3, 3);
     Assert.True(p.Shows("{Office}"));
@@ -117,7 +117,7 @@ public class BuildingTests {
   }
 
   [Fact]
-  public void Job5_OfficeSetRentEvictDemolish() {
+  public void OfficeSetRentEvictDemolish() {
     Play p = new Play().Run(2);
     int nodes = p.Singletons.pathfinder.NodeCount, edges = p.Singletons.pathfinder.EdgeCount;
     p.Build("Office", 1, 1).ClickCell(1, 1).Button("Set rent to $600").Run();
@@ -142,7 +142,7 @@ public class BuildingTests {
 
   /// <summary>Demand rents the cafe at $100, then again at $200 right after the eviction.</summary>
   [Fact]
-  public void Job6_CafeSetRentEvictDemolish() {
+  public void CafeSetRentEvictDemolish() {
     Play p = new Play().Run(2);
     p.Build("Cafe", 1, 1).ClickCell(1, 1);
     CafeBehavior cafe = p.All<CafeBehavior>()[0];
@@ -166,7 +166,7 @@ public class BuildingTests {
   }
 
   [Fact]
-  public void Job7_StairsDemolishCutsFloor1Off() {
+  public void StairsDemolishCutsFloor1Off() {
     Play p = new Play().Run(2);
     p.Build("Office", 0, 0).Build("Stairs", 1, 1).ClickCell(1, 1);
     Assert.True(p.Shows("Staircase #"));
@@ -180,7 +180,7 @@ public class BuildingTests {
   }
 
   [Fact]
-  public void Job8_ElevatorFloorsCarsDemolish() {
+  public void ElevatorFloorsCarsDemolish() {
     Play p = new Play().Run(2);
     p.Build("Stairs", 3, 0).Build("Elevator", 0, 0).Build("Elevator", 2, 0);
     p.Button("Floor Up").Build("Stairs", 0, 0).Button("Floor Down");

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 11 (speed keys and bar) and 12 to 18: the menu, camera, sun, money, nodes, toggles, PauseMenu.</summary>
+/// <summary>The speed keys and bar, the menu, camera, sun, money, nodes, toggles and PauseMenu.</summary>
 public class ScreenTests {
   /// <summary>Runs one frame of 0.1 real seconds and gives the game seconds that passed in it.</summary>
   static double GameSecondsInAFrame(Play play) {

@@ -7,8 +7,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 9 (tenants), 10 (people), 11 (clock) and 19 (disconnection), run at fast frames, then the
-/// rules they rest on. Day 1 is Monday; each test also checks that no "Error:" line was logged.
+/// Tenants, people, the clock and disconnection, run at fast frames, then the rules they rest on.
+/// Day 1 is Monday; each test also checks that no "Error:" line was logged.
 /// </summary>
 public class SimulationTests : IDisposable {
   readonly TextWriter stderr = Console.Error;
