@@ -172,15 +172,15 @@ public class BuilderBar : UIWithButtons {
     // Set the object's position to where the cursor points to the floor
     Ray r = this.sceneCamera.ScreenPointToRay(Input.mousePosition);
     // Floor 0 lies at y 0.75 and each floor adds 0.5, so floor 2 is at 1.75.
-    float floorZ = 0.75f + 0.5f * this.floorToBuildOn;
-    float t = (floorZ - r.origin.y) / r.direction.y;
+    float floorY = 0.75f + 0.5f * this.floorToBuildOn;
+    float t = (floorY - r.origin.y) / r.direction.y;
     Vector3 posOnFloor = r.origin + t * r.direction;
     // Snaps to the nearest .5 centre and clamps to the range -1.5..1.5, so 0.9 goes to 0.5 and 3.2
     // goes to 1.5.
     posOnFloor.x = Mathf.Clamp(Mathf.Round(posOnFloor.x - 0.5f) + 0.5f, -1.5f, 1.5f);
     posOnFloor.z = Mathf.Clamp(Mathf.Round(posOnFloor.z - 0.5f) + 0.5f, -1.5f, 1.5f);
     // Lifts the unit by half its height, less 0.25, so it stands on the floor plane.
-    cursorObject.transform.position = new Vector3(posOnFloor.x, floorZ + (cursorObject.size.y / 2f - 0.25f), posOnFloor.z);
+    cursorObject.transform.position = new Vector3(posOnFloor.x, floorY + (cursorObject.size.y / 2f - 0.25f), posOnFloor.z);
   }
 
   private void SetCursorObject(GameObject prefab) {

@@ -133,10 +133,10 @@ public abstract class BuildingUnit : OnRightClickContextMenu
 		}
 
 		Vector3 diffVector = (transform.position - unit.transform.position);
-		Vector3 sizeDiffVector = (this.size + unit.size) / 2f;
+		Vector3 halfWidths = (this.size + unit.size) / 2f;
 
-		float xDiff = Math.Abs(diffVector.x) - sizeDiffVector.x;
-		float zDiff = Math.Abs(diffVector.z) - sizeDiffVector.z;
+		float xDiff = Math.Abs(diffVector.x) - halfWidths.x;
+		float zDiff = Math.Abs(diffVector.z) - halfWidths.z;
 
 		if (xDiff < -float.Epsilon && zDiff < -float.Epsilon)
 		{
@@ -164,9 +164,9 @@ public abstract class BuildingUnit : OnRightClickContextMenu
 
 		foreach (BuildingUnit otherUnit in singletons.floorManager[floorNumber - 1])
 		{
-			Vector3 otherUnderSurface = otherUnit.transform.position + new Vector3(0f, otherUnit.size.y / 2f, 0f);
+			Vector3 otherTopSurface = otherUnit.transform.position + new Vector3(0f, otherUnit.size.y / 2f, 0f);
 
-			float dist = Vector3.Distance(otherUnderSurface, myUnderSurface);
+			float dist = Vector3.Distance(otherTopSurface, myUnderSurface);
 			if (dist < float.Epsilon)
 			{
 				return true;

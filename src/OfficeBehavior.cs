@@ -518,13 +518,13 @@ public class OfficeBehavior : BuildingUnit
       return;
     }
     // Throws instead of clamping when the group would overfill the office.
-    int max = currentPopulation + og.personCount;
-    if (max > maxPopulation)
+    int potentialPopulation = currentPopulation + og.personCount;
+    if (potentialPopulation > maxPopulation)
       throw new Exception(
         string.Format("Office population is too high. Max: {0} Potential: {1}",
-        maxPopulation, max));
+        maxPopulation, potentialPopulation));
 
-    currentPopulation = max;
+    currentPopulation = potentialPopulation;
     AddHappiness(og.carriedHappiness * og.personCount, og.carriedHappinessReason);
 
     // This office was the only thing the original group visited.

@@ -108,8 +108,8 @@ public class OfficeGroup : OnRightClickContextMenu
         // cross several nodes in one frame.
         while (gameTimePassed > 0)
         {
-            float realTimeToNode = Vector3.Distance(destination.Position, transform.position) / speed;
-            if (realTimeToNode > gameTimePassed)
+            float gameTimeToNode = Vector3.Distance(destination.Position, transform.position) / speed;
+            if (gameTimeToNode > gameTimePassed)
             {
                 // Move for the remainder of the time available.
                 transform.position += (direction * gameTimePassed * speed);
@@ -119,7 +119,7 @@ public class OfficeGroup : OnRightClickContextMenu
             {
                 // Arrive at the next desitnation and decide what to do then.
                 transform.position = destination.Position;
-                gameTimePassed -= realTimeToNode;
+                gameTimePassed -= gameTimeToNode;
                 if (segmentNodeIndex + 1 == path.Segments[pathSegmentIndex].Count)
                 {
                     // Did I hit the end of the segment? If so, which end? The path's, or a transit's?

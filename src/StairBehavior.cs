@@ -57,14 +57,14 @@ public class StairBehavior : TransitBuildingUnit
 
       if (i < pointVectors.Length)
       {
-        // Bottom floor
+        // Top floor
         pointsToAdd[i] = new PathNode(pointVectors[i] + new Vector3(0, size.y, 0), this, i == 1 || i == 2);
         // Each half forms a ring of one-way edges, [from, to], to the next corner.
         edgeMatrix[i, (i + 1) % pointVectors.Length] = true;
       }
       else if (i < pointVectors.Length * 2)
       {
-        // Top floor
+        // Bottom floor
         pointsToAdd[i] = new PathNode(pointVectors[i - pointVectors.Length], this, i == 4 || i == 7);
         edgeMatrix[i, (i + 1) % pointVectors.Length + pointVectors.Length] = true;
       }
