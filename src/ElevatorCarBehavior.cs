@@ -65,7 +65,7 @@ public class ElevatorCarBehavior : BuildingUnit
         else
         {
           // directionVector is unit length, so this moves exactly speed * time units.
-          transform.position += (directionVector * (float)(timeRemaining * speed));
+          transform.position += (directionVector * (timeRemaining * speed));
           timeRemaining = 0;
         }
       }

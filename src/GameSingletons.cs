@@ -23,8 +23,7 @@ public class GameSingletons : MonoBehaviour {
     /// Throws if no object carries the GameController tag.
     /// </summary>
     public static GameSingletons GetGameSingletonsInstance() {
-        GameObject temp = GameObject.FindGameObjectWithTag("GameController");
-        return temp.GetComponent<GameSingletons>();
+        return GameObject.FindGameObjectWithTag("GameController").GetComponent<GameSingletons>();
     }
 
     void Awake() {

@@ -131,7 +131,7 @@ public class OfficeBehavior : BuildingUnit
     // Starts disabled; Update recomputes Evict and Demolish every frame.
     menuItemsEnabled[rents.Length] = false;
 
-    menuItems[rents.Length + 1] = string.Format("Demolish", new object[0]);
+    menuItems[rents.Length + 1] = "Demolish";
     menuCallbackMethods[rents.Length + 1] = Demolish;
     menuItemsEnabled[rents.Length + 1] = true;
 

@@ -22,7 +22,7 @@ public class PathNode {
         // The floor is fixed from y when the node is made.
         this.Floor = FloorManager.FloorNumber(position.y);
     }
-    public PathNode(Vector3 position, TransitBuildingUnit creator, bool useTransit) : this(position, (BuildingUnit) creator) {
+    public PathNode(Vector3 position, TransitBuildingUnit creator, bool useTransit) : this(position, creator) {
         if (useTransit) {
             transitList.Add(creator);
         }

@@ -17,10 +17,9 @@ public class PathNodeRevealer : MonoBehaviour {
   void OnGUI() {
     if (this.createdNodes.Count == 0) {
       if (GUI.Button(MyUI.UIRect(this.boxX, this.boxY, this.boxW, this.boxH), "Show Nodes")) {
-        Vector3[] nodePositions = this.singletons.pathfinder.NodePositions().ToArray();
+        List<Vector3> nodePositions = this.singletons.pathfinder.NodePositions();
         foreach (Vector3 nodePosition in nodePositions) {
-          var prefab = (GameObject)Instantiate(this.nodePrefab, nodePosition, Quaternion.identity);
-          this.createdNodes.Add(prefab);
+          this.createdNodes.Add(Instantiate(this.nodePrefab, nodePosition, Quaternion.identity));
         }
       }
     } else {

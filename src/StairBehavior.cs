@@ -140,7 +140,7 @@ public class StairBehavior : TransitBuildingUnit
       // If we reached the end of this trip on the stairs, set the person to the exit node precisely
       transitingGroup.transform.position = exitNode.Position;
       // Leftover time. Example: speed 2, 1 unit to travel and 0.4 to the exit gives 0.3 s.
-      return (float)((distanceToTravel - distanceToExit) / transitingGroup.speed);
+      return (distanceToTravel - distanceToExit) / transitingGroup.speed;
     }
     else
     {
