@@ -46,7 +46,7 @@ public class FloatingMoneyBehavior : MonoBehaviour {
   }
 
   void Start() {
-    this.sceneCamera = GameObject.FindGameObjectWithTag("MainCamera").GetComponent<Camera>();
+    this.sceneCamera = GameObject.FindGameObjectWithTag(Tags.mainCamera).GetComponent<Camera>();
   }
   
 	// Update is called once per frame

@@ -56,7 +56,7 @@ public class FloorManager : Singleton {
             }
 
             // Path nodes for the whole foundation footprint are added once, when the floor is new.
-            Foundation f = GameObject.FindGameObjectWithTag("foundation").GetComponent<Foundation>();
+            Foundation f = GameObject.FindGameObjectWithTag(Tags.foundation).GetComponent<Foundation>();
             AddNodesForFloor(floorIndex,
                 -f.size.x / 2.0f, f.size.x / 2.0f, -f.size.z / 2.0f, f.size.z / 2.0f);
         }
@@ -167,7 +167,7 @@ public class FloorManager : Singleton {
         int numNodesX = Mathf.RoundToInt((floorMaxX - floorMinX) / 1.0f) + 1;
         int numNodesZ = Mathf.RoundToInt((floorMaxZ - floorMinZ) / 1.0f) + 1;
 
-        BuildingUnit root = GameObject.FindGameObjectWithTag("foundation").GetComponent<BuildingUnit>();
+        BuildingUnit root = GameObject.FindGameObjectWithTag(Tags.foundation).GetComponent<BuildingUnit>();
         PathNode[] nodes = new PathNode[numNodesX * numNodesZ];
         bool[,] edges = new bool[nodes.Length, nodes.Length];
 

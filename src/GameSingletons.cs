@@ -23,7 +23,7 @@ public class GameSingletons : MonoBehaviour {
     /// Throws if no object carries the GameController tag.
     /// </summary>
     public static GameSingletons GetGameSingletonsInstance() {
-        return GameObject.FindGameObjectWithTag("GameController").GetComponent<GameSingletons>();
+        return GameObject.FindGameObjectWithTag(Tags.gameController).GetComponent<GameSingletons>();
     }
 
     void Awake() {

@@ -338,9 +338,10 @@ public class OfficeBehavior : BuildingUnit
   {
     // Adds happiness/10 per workday, capped at 3 a day and 15 per tenancy. Example: at happiness
     // 40 this adds 3 a day and stops after five days.
-    if (happiness > 0 && totalDemandAdded < 15)
+    if (happiness > 0 && totalDemandAdded < OfficeDemandBehavior.MaxDemandPerOffice)
     {
-      float demandToAdd = Mathf.Min(happiness / 10f, 3, 15 - totalDemandAdded);
+      float demandToAdd = Mathf.Min(happiness / 10f, OfficeDemandBehavior.MaxDemandPerOfficePerDay,
+        OfficeDemandBehavior.MaxDemandPerOffice - totalDemandAdded);
       singletons.officeDemandBehavior.officeDemand += demandToAdd;
       totalDemandAdded += demandToAdd;
     }

@@ -23,7 +23,7 @@ public class SunlightBehavior : MonoBehaviour
         // The clock runs from sunrise to 13:00 and then from 13:00 for the same span, so the day
         // is symmetric about 13:00.
         sunrise = new TimeSpan(GameTime.SunHours[0], 0, 0);
-        noon = new TimeSpan(13, 0, 0);
+        noon = new TimeSpan(GameTime.SunMidpoint, 0, 0);
         halfSunnyDayInSeconds = (noon - sunrise).TotalSeconds;
     }
 
@@ -45,7 +45,7 @@ public class SunlightBehavior : MonoBehaviour
             double fMorningAfternoon = 0.0;
             // If sunrise is 7:00, then at 10:00 the fraction is 3h/6h = 0.5, halfway between the
             // sunrise and noon rotations.
-            if (singletons.time.time.Hour < 13)
+            if (singletons.time.time.Hour < GameTime.SunMidpoint)
             {
                 rotBefore = rotationSunrise;
                 rotAfter = rotationNoon;
