@@ -162,7 +162,7 @@ public class OfficeBehavior : BuildingUnit
       {
         int size = lunchQueue.Dequeue();
         OfficeGroup og = CreateOfficeGroup(size, this, nextLunchGroupLeaveTime);
-        if (!og.StartOnPath(lunchPath, nextLunchGroupLeaveTime, 0))
+        if (!og.StartOnPath(lunchPath, nextLunchGroupLeaveTime, (int)TransitBuildingInAndOutSockets.ENTERING_BUILDING_ONE))
           Debug.LogError("Unable to start a lunch group on its path.");
         // Socket 0 is the one CallArrivalEvent routes into Enter.
         og.SetReturnArrivalSocket(0);

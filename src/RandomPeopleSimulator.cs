@@ -56,8 +56,8 @@ public class RandomPeopleSimulator : Singleton
                             // this frame.
                             break;
                         }
-                        GameObject olg = (GameObject)Instantiate(officeGroupPrefab, node.nodeValue.Position, Quaternion.identity);
-                        OfficeGroup og = olg.GetComponent<OfficeGroup>();
+                        GameObject ogObj = (GameObject)Instantiate(officeGroupPrefab, node.nodeValue.Position, Quaternion.identity);
+                        OfficeGroup og = ogObj.GetComponent<OfficeGroup>();
                         Path path = singletons.pathfinder.FindPath(node, cafe.rootNode);
                         og.source = node;
                         og.timeToWait = 60;
@@ -65,7 +65,8 @@ public class RandomPeopleSimulator : Singleton
                         og.personCount = UnityEngine.Random.Range(2, 4);
                         // The backdating puts each spawn at its own minute; the oldest minute (i =
                         // 0) gets the most simulated travel time.
-                        if(!og.StartOnPath(path, (minutesSinceRandomLunchBegan - 1 - i) * 60 + (float)randomLunchTimeRemainder, 0))
+                        if(!og.StartOnPath(path, (minutesSinceRandomLunchBegan - 1 - i) * 60 + (float)randomLunchTimeRemainder,
+                            (int)TransitBuildingInAndOutSockets.ENTERING_BUILDING_ONE))
                         {
                             Debug.LogError("Random cafe goer couldn't start on their path.");
                         }
